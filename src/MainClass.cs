@@ -102,11 +102,8 @@ namespace updateroutine
 
 					string destFile = Path.Combine(dest_path, Path.GetFileName(files[i]));
 
-					// File.Move fails if the target exists, so the old file is deleted first; if
-					// the move then fails, the install folder is left without that file.
-					File.Delete(destFile);
-
-					File.Move(sourceFile, destFile);
+					// Replaces the old file in one step, so a move that fails leaves it in place.
+					File.Move(sourceFile, destFile, true);
 				}
 
 				catch
