@@ -54,7 +54,7 @@ namespace updateroutine
 			{				
 				// Only top-level files are moved; Directory.Delete with recursive true then
 				// removes subfolders and any file that failed to move.
-				MoveOverAndRemove(Path.Combine(executablePath, "DownloadTemp"), executablePath);
+				MoveOverAndRemove(sourcePath, executablePath);
 			}
 
 			Console.WriteLine("Update complete, restarting ActivePrint...");
