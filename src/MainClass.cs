@@ -76,13 +76,13 @@ namespace updateroutine
 
 
 			// Close other instances of the program:
-			var WM_CLOSE = RegisterWindowMessage(message_string);
+			var closeMessage = RegisterWindowMessage(message_string);
 			var lParam = new IntPtr(0);
 
 			// The broadcast goes to every top-level window and waits up to 5000 ms per window,
 			// skipping hung ones; the result is not checked, so a missed close only shows up as
 			// locked files later.
-			SendMessageTimeout(HWND_BROADCAST, WM_CLOSE, wParam, lParam, SendMessageTimeoutFlags.SMTO_BLOCK | SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 5000, out result);
+			SendMessageTimeout(HWND_BROADCAST, closeMessage, wParam, lParam, SendMessageTimeoutFlags.SMTO_BLOCK | SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 5000, out result);
 		}
 
 		/// <summary>
