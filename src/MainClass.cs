@@ -77,7 +77,7 @@ namespace updateroutine
 
 			// Close other instances of the program:
 			var closeMessage = RegisterWindowMessage(message_string);
-			var lParam = new IntPtr(0);
+			var lParam = IntPtr.Zero;
 
 			// The broadcast goes to every top-level window and waits up to 5000 ms per window,
 			// skipping hung ones; the result is not checked, so a missed close only shows up as
